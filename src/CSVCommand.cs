@@ -480,9 +480,9 @@ namespace Sage.Data.CSV
 				//Loop through all of the matches replacing the value back into the sb.
 				foreach (Match match in matches)
 				{
-					// Indices from CommandText are reused in the upper-cased copy. This relies on
+					// The match's index in CommandText is used in the upper-cased copy. This relies on
 					// ToUpper keeping the length unchanged.
-					int iStart = CommandText.IndexOf(match.Value); 
+					int iStart = match.Index;
 					int iLength = match.Length;
 					sb = sb.Remove(iStart,iLength );
 					sb = sb.Insert(iStart, match.Value);
@@ -683,7 +683,10 @@ namespace Sage.Data.CSV
 
 			int recordsAffected = 0;
 
-			var ds = (DataSet)Execute(out recordsAffected);
+			var results = Execute(out recordsAffected);
+			var ds = results as DataSet;
+			if (ds == null)
+				return results;
 			if ((ds != null) && (ds.Tables.Count > 0) && (ds.Tables[0].Rows.Count > 0))
 			{
 				return ds.Tables[0].Rows[0][0];
