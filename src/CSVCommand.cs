@@ -136,7 +136,11 @@ namespace Sage.Data.CSV
 								DataRow dataRow = tableSchema.NewRow();
 								for (int i = 0; i < columnCnt; i++)
 								{
-									dataRow[i] = vals[i];
+									// Trimmed and unquoted as Step 2 does for the rows after it.
+									string item = vals[i].Trim();
+									if ((item.StartsWith("\"")) && (item.EndsWith("\"")))
+										item = item.Substring(1, item.Length - 2).Replace("\"\"", "\"");
+									dataRow[i] = item;
 								}
 								// This row gets RowNumber 0, since the counter has not advanced
 								// yet. Its Rejection is left unset.
@@ -290,13 +294,14 @@ namespace Sage.Data.CSV
 			//This only works if there is only one table
 			if (sp.TableNames.Count == 1)
 			{
-				// WhereClause is applied as a DataTable.Select filter expression.
-				var dataRows = _results.Tables[sp.TableNames[0].ToString()].Select(sp.WhereClause);
+				// WhereClause is applied as a DataTable.Select filter expression. The one table is
+				// used whatever name the statement gives it, as Select and Insert do.
+				var dataRows = _results.Tables[0].Select(sp.WhereClause);
 				foreach (var dataRowTemp in dataRows)
 				{
 					for (int x = 0; x < sp.FieldNames.Count; x++)
 					{
-						dataRowTemp[_results.Tables[sp.TableNames[0].ToString()].Columns[sp.FieldNames[x].ToString()].Ordinal] = sp.FieldValues[x];
+						dataRowTemp[_results.Tables[0].Columns[sp.FieldNames[x].ToString()].Ordinal] = sp.FieldValues[x];
 					}
 				}
 			}
@@ -316,8 +321,9 @@ namespace Sage.Data.CSV
 			var sw = new StreamWriter(fs);
 
 			string output = string.Empty;
-			//Write the the Header Row with the Columns in the dataset for a self defined CSV file
-			if (_connection.SelfDefined)
+			//Write the the Header Row with the Columns in the dataset for a self defined CSV file.
+			//With a schema file the columns are named there, and every line here is read as data.
+			if (_connection.SelfDefined && _connection.Schema == null)
 			{
 				foreach (DataColumn column in _results.Tables[0].Columns)
 				{
@@ -388,6 +394,11 @@ namespace Sage.Data.CSV
 					//Remove Leading and Trailing Single Quotes
 					if ((item.StartsWith("'")) && (item.EndsWith("'")))
 						item = item.Substring(1, item.Length - 2);
+
+					// A field holding a comma or a double quote is written in double quotes, with its
+					// quotes doubled, so it reads back whole.
+					if (item.IndexOfAny(new[] { ',', '"' }) >= 0)
+						item = "\"" + item.Replace("\"", "\"\"") + "\"";
 
 					output += ", " + item;
 				}
@@ -732,7 +743,7 @@ namespace Sage.Data.CSV
 
 		void IDisposable.Dispose()
 		{
-            throw new CSVCommandException("The method or operation is not implemented.");
+			base.Dispose();
 		}
 		#endregion
 	}

@@ -62,9 +62,10 @@ namespace Sage.Data.CSV
 		public void ChangeDatabase(string databaseName)
 		{
 			this.Close();
-			// Only the stored string changes. The file name is not re-parsed, so Open reopens the
-			// same file.
+			// The name is a connection string, as Database gives it, and is parsed like one, so Open
+			// opens the file that it names.
 			_connectionString = databaseName;
+			this.ParseConnectionString();
 			this.Open();
 		}
 
@@ -76,6 +77,18 @@ namespace Sage.Data.CSV
 				_fsCSVData.Close();
 			}
 			_connectionState = ConnectionState.Closed;
+		}
+
+		/// <summary>
+		/// Closes the file, so a connection disposed while open does not keep it locked.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				this.Close();
+			}
+			base.Dispose( disposing );
 		}
 
 		public int ConnectionTimeout
@@ -235,6 +248,7 @@ namespace Sage.Data.CSV
 								}
 								else
 								{	
+									sw.Close();
 									throw new CSVCommandException("Invalid Column Name in CSV file."); 
 								}
 							}

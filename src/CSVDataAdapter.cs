@@ -44,6 +44,8 @@ namespace Sage.Data.CSV
 					// Copy is needed because a DataTable can belong to only one DataSet, and this
 					// one already belongs to the command's result.
 					dataSet.Tables.Add(dataTable.Copy());
+					// Filled rows stand unchanged, so Update does not insert them again.
+					dataSet.Tables[dataTable.TableName].AcceptChanges();
 				}
 			}
 			else
@@ -55,8 +57,11 @@ namespace Sage.Data.CSV
                 var rowTemp = tableTemp.NewRow();
 				rowTemp[0] = xresults;
 				tableTemp.Rows.Add(rowTemp);
-				// Added without removing an existing "Scalar" table, so a second scalar Fill into
-				// the same DataSet throws DuplicateNameException.
+				// An existing "Scalar" table is replaced, as a result table of the same name is.
+				if (dataSet.Tables.Contains(tableTemp.TableName))
+				{
+					dataSet.Tables.Remove(tableTemp.TableName);
+				}
 				dataSet.Tables.Add (tableTemp);
 			}
 
@@ -66,18 +71,23 @@ namespace Sage.Data.CSV
 		public int Update(DataSet dataSet)
 		{
 			int recordsAffected = 0;
-			// Every row of the first table goes through the insert command, with each column value
-			// set on the parameter of the same name.
+			int rowsInserted = 0;
+			// Every new row of the first table goes through the insert command, with each column
+			// value set on the parameter of the same name, and is then accepted. Other rows are left
+			// as they are.
 			foreach (DataRow row in dataSet.Tables[0].Rows)
 			{
+				if (row.RowState != DataRowState.Added)
+					continue;
 				foreach (DataColumn column in dataSet.Tables[0].Columns)
 				{
 					((IDataParameter)_insertCommand.Parameters[column.ColumnName]).Value = row[column.ColumnName];
 				}
 				_insertCommand.Execute(out recordsAffected);
+				row.AcceptChanges();
+				rowsInserted++;
 			}
-			// Always 0, whatever the inserts reported.
-			return 0;
+			return rowsInserted;
 		}
 
 		public IDbCommand UpdateCommand

@@ -24,17 +24,21 @@ namespace Sage.Data.CSV.Tests
 		[Fact]
 		public void HeaderlessAndSchemaFilesAreRead()
 		{
-			var table = Query(Connect("Ann,York\nBob,Leeds\n", ";selfdefined=false"), "SELECT * FROM CSV_File");
+			var connection = Connect("\"Ann\", York\nBob,Leeds\n", ";selfdefined=false");
+			var table = Query(connection, "SELECT * FROM CSV_File");
 			Assert.Equal("0", table.Columns[0].ColumnName);
 			Assert.Equal(new object[] { "Ann", "York", 0 }, table.Rows[0].ItemArray.Take(3));
 			Assert.Equal("Bob", table.Rows[1]["0"]);
 
 			string schema = Path.Combine(Folder, "schema.csv");
 			File.WriteAllText(schema, "Name,City\n");
-			table = Query(Connect("Ann,York\nBob,Leeds\n", ";schema=" + schema), "SELECT * FROM CSV_File");
+			connection.ChangeDatabase("filename=" + FileName + ";selfdefined=true;schema=" + schema);
+			table = Query(connection, "SELECT * FROM CSV_File");
 			Assert.Equal(2, table.Rows.Count);
 			Assert.Equal("Ann", table.Rows[0]["Name"]);
 			Assert.Equal("Leeds", table.Rows[1]["City"]);
+			Command(connection, "UPDATE Data SET City = 'Hull' WHERE Name = 'Bob'").ExecuteNonQuery();
+			Assert.Equal(new[] { "Ann, York", "Bob, Hull" }, File.ReadAllLines(FileName));
 		}
 
 		[Fact]
@@ -60,18 +64,21 @@ namespace Sage.Data.CSV.Tests
 			adapter.SelectCommand = command;
 			var dataSet = new DataSet();
 			adapter.Fill(dataSet);
+			adapter.Fill(dataSet);
 			Assert.Equal("3", dataSet.Tables["Scalar"].Rows[0][0]);
 		}
 
 		[Fact]
 		public void InsertTakesValuesFromParameters()
 		{
-			var command = Command(Connect(People), "INSERT INTO CSV_File (Name, City) VALUES (Name, City)");
-			((IDataParameter)command.Parameters["Name"]).Value = "Dee";
-			((IDataParameter)command.Parameters["City"]).Value = "Bath";
-			command.ExecuteNonQuery();
+			using (var command = Command(Connect(People), "INSERT INTO CSV_File (Name, City) VALUES (Name, City)"))
+			{
+				((IDataParameter)command.Parameters["Name"]).Value = "Dee";
+				((IDataParameter)command.Parameters["City"]).Value = "Bath, UK";
+				command.ExecuteNonQuery();
+			}
 
-			Assert.Equal(new[] { "Name, City", ";a comment", "Ann, York", "Bob, Leeds", "Cy, Hull", "Dee, Bath" }, File.ReadAllLines(FileName));
+			Assert.Equal(new[] { "Name, City", ";a comment", "Ann, York", "Bob, Leeds", "Cy, Hull", "Dee, \"Bath, UK\"" }, File.ReadAllLines(FileName));
 		}
 
 		[Fact]
@@ -85,7 +92,7 @@ namespace Sage.Data.CSV.Tests
 		[Fact]
 		public void QuotedValuesKeepTheirCaseWhenRepeated()
 		{
-			Command(Connect(People), "UPDATE Data SET City = 'bath', Rejection = 'bath' WHERE Name = 'Bob'").ExecuteNonQuery();
+			Command(Connect(People), "UPDATE CSV_File SET City = 'bath', Rejection = 'bath' WHERE Name = 'Bob'").ExecuteNonQuery();
 
 			Assert.Equal(new[] { ";REJECT: bath", "Bob, bath" }, File.ReadAllLines(FileName).Skip(3).Take(2));
 		}
@@ -115,6 +122,8 @@ namespace Sage.Data.CSV.Tests
 			((IDataParameter)command.Parameters["Name"]).Value = "Ann";
 			((IDataParameter)command.Parameters["City"]).Value = "York";
 			command.ExecuteNonQuery();
+			connection.Open();
+			connection.Dispose();
 
 			Assert.Equal(new[] { "Name, City", "Ann, York" }, File.ReadAllLines(FileName));
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 
 using Xunit;
 
@@ -18,11 +19,22 @@ namespace Sage.Data.CSV.Tests
 			rows.Rows.Add("Eve", "Ely");
 			var dataSet = new DataSet();
 			dataSet.Tables.Add(rows);
+			var connection = Connect(People);
 			var adapter = new CSVDataAdapter();
-			adapter.InsertCommand = Command(Connect(People), "INSERT INTO CSV_File (Name, City) VALUES (Name, City)");
+			adapter.InsertCommand = Command(connection, "INSERT INTO CSV_File (Name, City) VALUES (Name, City)");
+			adapter.Update(dataSet);
 			adapter.Update(dataSet);
 
 			Assert.Equal(new[] { "Name, City", ";a comment", "Ann, York", "Bob, Leeds", "Cy, Hull", "Dee, Bath", "Eve, Ely" }, File.ReadAllLines(FileName));
+
+			// Rows that Fill gives, and rows deleted since, are not inserted.
+			adapter.SelectCommand = Command(connection, "SELECT Name, City FROM CSV_File");
+			dataSet = new DataSet();
+			adapter.Fill(dataSet);
+			dataSet.Tables[0].Rows[0].Delete();
+			dataSet.Tables[0].Rows.Add("Fay", "Hove");
+			adapter.Update(dataSet);
+			Assert.Equal(new[] { "Eve, Ely", "Fay, Hove" }, File.ReadAllLines(FileName).Skip(6));
 		}
 
 		[Fact]
