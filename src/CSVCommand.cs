@@ -53,7 +53,7 @@ namespace Sage.Data.CSV
 			// Splits on commas outside double quotes: a comma splits only when an even number of
 			// quotes follows it to the end of the line. For example, a,"b,c",d gives a / "b,c" /
 			// d. The quotes stay on the field and are removed only in Step 2.
-			Regex quoteNaiveCommaAware = new Regex(@",(?=(?:[^""]*""[^""]*"")*(?![^""]*""))");
+			Regex commaOutsideQuotes = new Regex(@",(?=(?:[^""]*""[^""]*"")*(?![^""]*""))");
 
 			
 			//If the resultset variable is already populated just return it
@@ -63,7 +63,7 @@ namespace Sage.Data.CSV
 			//Get File Schema if exists
 			DataTable tableSchema = ((CSVConnection)Connection).Schema;
 			FileStream fs = ((CSVConnection)Connection).CSVData;
-			StreamReader sw = new StreamReader(fs);
+			StreamReader sr = new StreamReader(fs);
 			string contents;
 			string comments = string.Empty;
 			// With a schema file, Step 1 is skipped, so every non-blank line of the data file is
@@ -75,9 +75,9 @@ namespace Sage.Data.CSV
 				//The first row may not always contain the columns for the result set.
 				//The first row might only be commented lines, which is why we loop untill we
 				//fund the first row.
-				while (!sw.EndOfStream)
+				while (!sr.EndOfStream)
 				{
-					contents = sw.ReadLine();
+					contents = sr.ReadLine();
 					if (contents.Trim() != string.Empty)
 					{
 						//Check for Comments which start with the semi-colon
@@ -92,7 +92,7 @@ namespace Sage.Data.CSV
 							{
 								// An empty name, such as the middle of "a,,b", throws rather than
 								// making an unnamed column.
-								string[] colnames = quoteNaiveCommaAware.Split(contents);
+								string[] colnames = commaOutsideQuotes.Split(contents);
 
 								foreach (string colname in colnames)
 								{
@@ -118,7 +118,7 @@ namespace Sage.Data.CSV
 							else
 							{
 								//Get values from comma delimited list
-								string[] vals = quoteNaiveCommaAware.Split(contents);
+								string[] vals = commaOutsideQuotes.Split(contents);
 								int columnCnt = vals.Length;
 								//Create dataset schema and Load values into first data row.
 								for (int colNumber = 0; colNumber < columnCnt;  colNumber++)
@@ -156,9 +156,9 @@ namespace Sage.Data.CSV
 			}
 
 			//STEP 2 Load the csv data
-			while (!sw.EndOfStream)
+			while (!sr.EndOfStream)
 			{
-				contents = sw.ReadLine();
+				contents = sr.ReadLine();
 				if (contents.Trim() != string.Empty)
 				{
 					// Comment lines advance the counter too. After a header, the lines comment
@@ -170,7 +170,7 @@ namespace Sage.Data.CSV
 					}
 					else
 					{
-						string[] vals = quoteNaiveCommaAware.Split(contents);
+						string[] vals = commaOutsideQuotes.Split(contents);
 						DataRow dataRow = tableSchema.NewRow();
 						dataRow[ROWNUMBER] = _rowNumber;
 						// Pending comment lines attach to the next data row. Comments after the
@@ -486,25 +486,25 @@ namespace Sage.Data.CSV
 
 
 				//Force text to Upper Case
-				string sb = CommandText.ToUpper();
+				string query = CommandText.ToUpper();
 
-				//Loop through all of the matches replacing the value back into the sb.
+				//Loop through all of the matches replacing the value back into the query.
 				foreach (Match match in matches)
 				{
 					// The match's index in CommandText is used in the upper-cased copy. This relies on
 					// ToUpper keeping the length unchanged.
 					int iStart = match.Index;
 					int iLength = match.Length;
-					sb = sb.Remove(iStart,iLength );
-					sb = sb.Insert(iStart, match.Value);
+					query = query.Remove(iStart,iLength );
+					query = query.Insert(iStart, match.Value);
 				}
 
 				//Wrap the whole thing in a procedure because the CreateProcedure uses the ".Format" feature with no way to
 				//escape the existing "{}" which is appearing in the where clause.
-				sb = "CREATE PROCEDURE foo () AS " + sb;
+				query = "CREATE PROCEDURE foo () AS " + query;
 
                 var controller = new xSQLController();
-                var declarations = controller.Parse(sb);
+                var declarations = controller.Parse(query);
                 var storedProcedure = (StoredProcedure) declarations[0];
 
 				switch (storedProcedure.TypeOfQuery)
@@ -672,16 +672,16 @@ namespace Sage.Data.CSV
 
 			var fullResults = new CSVDataReader();
 
-			int tempVar = 0;
-			var results = Execute(out tempVar);
+			int recordsAffected = 0;
+			var results = Execute(out recordsAffected);
 			// Counts, insert/update flags and null results all reach the reader as a null DataSet.
 			if (results is DataSet)
 			{
-				fullResults.Fill((DataSet)results, tempVar, _connection);
+				fullResults.Fill((DataSet)results, recordsAffected, _connection);
 			}
 			else
 			{
-				fullResults.Fill(null, tempVar, _connection);
+				fullResults.Fill(null, recordsAffected, _connection);
 			}
 
 			return fullResults;

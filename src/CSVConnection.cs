@@ -220,15 +220,15 @@ namespace Sage.Data.CSV
 				{
 					throw new Exception("Unable to read CSV Schema.  CSVConnection.cs", exc);
 				}
-				StreamReader sw = new StreamReader(fs);
+				StreamReader sr = new StreamReader(fs);
 				string contents;
 				string comments = string.Empty;
 
 				// STEP 2  this is where we read the schema file into the tableSchema object
 
-				while (!sw.EndOfStream)
+				while (!sr.EndOfStream)
 				{
-					contents = sw.ReadLine();
+					contents = sr.ReadLine();
 					if (contents.StartsWith(";"))
 					{
 						comments += contents + "\n";
@@ -248,7 +248,7 @@ namespace Sage.Data.CSV
 								}
 								else
 								{	
-									sw.Close();
+									sr.Close();
 									throw new CSVCommandException("Invalid Column Name in CSV file."); 
 								}
 							}
@@ -281,7 +281,7 @@ namespace Sage.Data.CSV
 				}
 
 				//Close the open files
-				sw.Close();
+				sr.Close();
 				fs.Close();
 
 				return tableSchema;

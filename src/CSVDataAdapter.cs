@@ -26,15 +26,15 @@ namespace Sage.Data.CSV
 				throw new System.ApplicationException("Connection Not initialized");
 
 			int recordsAffected = 0;
-			object xresults = _selectCommand.Execute(out recordsAffected);
+			object results = _selectCommand.Execute(out recordsAffected);
 
 			//If the return results could potentially return multiple 
 			//tables like in the case of a stored procedure, loop thru each table and 
 			//add it to the working sets datasource.
-			if (xresults.GetType() == typeof(System.Data.DataSet))  
+			if (results.GetType() == typeof(System.Data.DataSet))  
 			{	
 				//Add renamed data tables to the working set
-				foreach(DataTable dataTable in ((System.Data.DataSet)xresults).Tables)
+				foreach(DataTable dataTable in ((System.Data.DataSet)results).Tables)
 				{
 					// A table with the same name is replaced rather than merged.
 					if (dataSet.Tables.Contains(dataTable.TableName))
@@ -55,7 +55,7 @@ namespace Sage.Data.CSV
 				tableTemp.Columns.Add("Scalar");
 				//Add renamed data tables to the working set
                 var rowTemp = tableTemp.NewRow();
-				rowTemp[0] = xresults;
+				rowTemp[0] = results;
 				tableTemp.Rows.Add(rowTemp);
 				// An existing "Scalar" table is replaced, as a result table of the same name is.
 				if (dataSet.Tables.Contains(tableTemp.TableName))
