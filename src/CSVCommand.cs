@@ -61,8 +61,8 @@ namespace Sage.Data.CSV
 				return;
 
 			//Get File Schema if exists
-			DataTable tableSchema = ((CSVConnection)Connection).Schema;
-			FileStream fs = ((CSVConnection)Connection).CSVData;
+			DataTable tableSchema = _connection.Schema;
+			FileStream fs = _connection.CSVData;
 			StreamReader sr = new StreamReader(fs);
 			string contents;
 			string comments = string.Empty;
@@ -88,7 +88,7 @@ namespace Sage.Data.CSV
 						else
 						{
 							//Check to see if the file is self defined
-							if (((CSVConnection)Connection).SelfDefined)
+							if (_connection.SelfDefined)
 							{
 								// An empty name, such as the middle of "a,,b", throws rather than
 								// making an unnamed column.
@@ -211,8 +211,7 @@ namespace Sage.Data.CSV
 		/// </summary>
 		private DataSet SelectAll()
 		{
-			var dsResults = _results.Copy();
-			return dsResults;
+			return _results.Copy();
 		}
 
 		private DataSet Select(StringCollection straColumns)
@@ -522,8 +521,7 @@ namespace Sage.Data.CSV
 								case StoredProcedure.AggregateFunction.Count:
                                     // COUNT yields an int, not a DataSet, so ExecuteReader fills
                                     // its reader with null for it.
-                                    var count = ReadCount();
-                                    results = count;
+                                    results = ReadCount();
 									break;
 								case StoredProcedure.AggregateFunction.NONE:
 									results = Select(storedProcedure.SelectFields);
@@ -631,10 +629,9 @@ namespace Sage.Data.CSV
 			get { return _connection;}
 			set 
 			{ 
-				IDbConnection testConnection = value;
-				if (testConnection is CSVConnection)
+				if (value is CSVConnection)
 				{
-					_connection = testConnection as CSVConnection;
+					_connection = value as CSVConnection;
 				}
 				else
 				{
