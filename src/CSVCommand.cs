@@ -52,7 +52,7 @@ namespace Sage.Data.CSV
 		{
 			// Splits on commas outside double quotes: a comma splits only when an even number of
 			// quotes follows it to the end of the line. For example, a,"b,c",d gives a / "b,c" /
-			// d. The quotes stay on the field and are removed only in Step 2.
+			// d. The quotes stay on the field until UnquoteField removes them.
 			Regex commaOutsideQuotes = new Regex(@",(?=(?:[^""]*""[^""]*"")*(?![^""]*""))");
 
 			
@@ -136,11 +136,7 @@ namespace Sage.Data.CSV
 								DataRow dataRow = tableSchema.NewRow();
 								for (int i = 0; i < columnCnt; i++)
 								{
-									// Trimmed and unquoted as Step 2 does for the rows after it.
-									string item = vals[i].Trim();
-									if ((item.StartsWith("\"")) && (item.EndsWith("\"")))
-										item = item.Substring(1, item.Length - 2).Replace("\"\"", "\"");
-									dataRow[i] = item;
+									dataRow[i] = UnquoteField(vals[i]);
 								}
 								// This row gets RowNumber 0, since the counter has not advanced
 								// yet. Its Rejection is left unset.
@@ -183,15 +179,7 @@ namespace Sage.Data.CSV
 						// keeps values out of the three trailing columns.
 						for (int colNumber = 0; colNumber < Math.Min(vals.Length, tableSchema.Columns.Count - 3);  colNumber++)
 						{
-							string item = vals[colNumber].Trim();
-							// Only fully quoted fields are unwrapped, with doubled quotes
-							// collapsed: "say ""hi""" becomes say "hi".
-							if ((item.StartsWith("\"")) && (item.EndsWith("\"")))
-							{
-								item = item.Substring(1, item.Length - 2);
-								item = item.Replace("\"\"", "\"");
-							}
-							dataRow[colNumber] = item;
+							dataRow[colNumber] = UnquoteField(vals[colNumber]);
 						}
 						tableSchema.Rows.Add(dataRow);
 					}
@@ -204,6 +192,21 @@ namespace Sage.Data.CSV
 			_results.Tables.Add(tableSchema);
 		}
 		
+
+		/// <summary>
+		/// Trims a field as split from a line. Only fully quoted fields are unwrapped, with doubled
+		/// quotes collapsed: "say ""hi""" becomes say "hi".
+		/// </summary>
+		private static string UnquoteField(string field)
+		{
+			string item = field.Trim();
+			if ((item.StartsWith("\"")) && (item.EndsWith("\"")))
+			{
+				item = item.Substring(1, item.Length - 2);
+				item = item.Replace("\"\"", "\"");
+			}
+			return item;
+		}
 
 		/// <summary>
 		/// Returns a copy, so callers cannot change the cached rows that later inserts and updates
